@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using ClosedXML.Excel;
 using Microsoft.Win32;
 
-using ClassEBM;
+using static S36A.ClassEBM;
 
 namespace S36A
 {
@@ -103,8 +103,7 @@ namespace S36A
         public void LMesADD(string mes)
         {
             DateTime dt = DateTime.Now;
-            // This uses a 12-hour clock with no AM/PM marker, so times repeat twice a day.
-            string tm = dt.ToString("hh:mm:ss.fff");
+            string tm = dt.ToString("HH:mm:ss.fff");
             string ums = "\r\n" + tm + "    " + mes;
             ABind.LogMes += ums;
             DataContext = ABind;
@@ -365,6 +364,10 @@ namespace S36A
 
                 ColNameMastSet();
                 ColCopySet();
+                if (!ItemnameFCheck())
+                {
+                    return;
+                }
                 mastKeyRows.Clear();
 
                 // Row 1 holds the headers, so master data starts at row 2 and ends at the last
