@@ -221,6 +221,7 @@ namespace S36A
             // The name is padded with four spaces first, so this Substring never runs past the end
             // even for a blank or short name, and only names starting with "TEST" turn on the
             // extra log lines.
+            testprint = false;
             if (paraname.Substring(0,4) == "TEST")
             {
                 testprint = true;
@@ -283,7 +284,7 @@ namespace S36A
                 ums += (int.TryParse(targetsItemName, out a) ? ehead + "targetsItemName number" : "");
                 ums += (orderItemName == "" ? ehead + "orderItemName blank" : "");
                 ums += (int.TryParse(orderItemName, out a) ? ehead + "orderItemName number" : "");
-                // The result column may be blank, but if given it must not be numeric.
+                ums += (resultItemName == "" ? ehead + "resultItemName blank" : "");
                 ums += (int.TryParse(resultItemName, out a) ? ehead + "resultItemName number" : "");
             }
 
@@ -572,8 +573,9 @@ namespace S36A
             foreach (var colname in colNameMast)
             {
                 if (colname.CName == ckeyname1) { cMK1 = colname.CNo; }
-                if (colname.CName == ckeyname2) { cMK2 = colname.CNo; }
-                if (colname.CName == ckeyname3) { cMK3 = colname.CNo; }
+                // A blank key must not take a master column whose header is blank.
+                if (colname.CName == ckeyname2 & ckeyname2 != "") { cMK2 = colname.CNo; }
+                if (colname.CName == ckeyname3 & ckeyname3 != "") { cMK3 = colname.CNo; }
                 if (colname.CName == targetsItemName) { cMC = colname.CNo; }
                 if (colname.CName == mastUpdateName1) { cME1 = colname.CNo; }
                 if (colname.CName == mastUpdateName2) { cME2 = colname.CNo; }
