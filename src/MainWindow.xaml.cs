@@ -308,7 +308,7 @@ namespace S36A
             LMesADD("matchMain start --");
             try
             {
-                int s, t, r;
+                int s, t;
                 XLWorkbook bookTran = new XLWorkbook(pfile_tran);
                 XLWorkbook bookMast = new XLWorkbook(pfile_mast);
 
@@ -316,8 +316,8 @@ namespace S36A
                 // LastCellUsed gives the bounds of both loops. A sheet with no used cells has no
                 // such cell.
                 IXLCell l1 = sheetTran.LastCellUsed();
-                int sheetTranUCol = int.Parse(l1.Address.ColumnNumber.ToString());
-                int sheetTranURow = int.Parse(l1.Address.RowNumber.ToString());
+                int sheetTranUCol = l1.Address.ColumnNumber;
+                int sheetTranURow = l1.Address.RowNumber;
                 LMesADD("SheetTranUCol「" + sheetTranUCol.ToString() + "」");
                 LMesADD("SheetTranURow「" + sheetTranURow.ToString() + "」");
 
@@ -340,8 +340,8 @@ namespace S36A
 
                 IXLWorksheet sheetMast = bookMast.Worksheet(1);
                 IXLCell l2 = sheetMast.LastCellUsed();
-                int sheetMastUCol = int.Parse(l2.Address.ColumnNumber.ToString());
-                int sheetMastURow = int.Parse(l2.Address.RowNumber.ToString());
+                int sheetMastUCol = l2.Address.ColumnNumber;
+                int sheetMastURow = l2.Address.RowNumber;
                 LMesADD("SheetMastUCol「" + sheetMastUCol.ToString() + "」");
                 LMesADD("SheetMastURow「" + sheetMastURow.ToString() + "」");
 
