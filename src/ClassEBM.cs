@@ -1,6 +1,3 @@
-using DocumentFormat.OpenXml.Office2010.Excel;
-using ClosedXML;
-
 namespace S36A
 {
     /// <summary>
